@@ -3,12 +3,25 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using UninstallRec.Plugin.Abstractions;
+using UninstallRec.Utils;
 
 namespace UninstallRec.Plugins
 {
     public static class PluginLoader
     {
+        /// <summary>
+        /// Writes the installer fields into the recommendation's ConfigJson, then loads and runs the
+        /// plugin on an STA thread; the task carries the plugin's result or its exception.
+        /// </summary>
+        public static Task<bool> RunAsync(string pluginDllPath, PluginRecommendationInfo recommendation, string pluginCode = null, CancellationToken cancellationToken = default)
+        {
+            PluginConfigUtils.MergeInstallerFieldsIntoConfigJson(recommendation);
+            return StaTaskRunner.RunAsync(() => Load(pluginDllPath, pluginCode).RunAsync(recommendation, cancellationToken));
+        }
+
         public static IUninstallRecPlugin Load(string pluginDllPath, string pluginCode = null)
         {
             if (string.IsNullOrWhiteSpace(pluginDllPath))

@@ -1,3 +1,6 @@
+using System.Threading;
+using System.Threading.Tasks;
+
 namespace UninstallRec.Plugin.Abstractions
 {
     /// <summary>
@@ -10,5 +13,11 @@ namespace UninstallRec.Plugin.Abstractions
         /// PluginApiVersions does not support.
         /// </summary>
         string PluginApiVersion { get; }
+
+        /// <summary>
+        /// Acts on the recommendation, whose ConfigJson already holds the installer fields, and
+        /// says whether it went ahead. The host calls it on an STA thread.
+        /// </summary>
+        Task<bool> RunAsync(PluginRecommendationInfo recommendation, CancellationToken cancellationToken);
     }
 }
