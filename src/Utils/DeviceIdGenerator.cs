@@ -10,14 +10,17 @@ namespace UninstallRec.Utils
     /// </summary>
     public class DeviceIdGenerator
     {
+        // One random ID per process keeps machines whose generation fails from sharing an ID.
+        private static readonly string FallbackDeviceId = Guid.NewGuid().ToString("N").ToUpper();
+
         /// <summary>
         /// 生成设备唯一标识
         /// </summary>
         /// <returns>设备唯一标识字符串</returns>
         public static string GenerateDeviceId()
         {
-            // Any failure inside falls back to one fixed identifier, so distinct machines can then
-            // share the same ID.
+            // Any failure inside (such as MD5 refused by a FIPS-only policy) falls back to the
+            // process's random ID.
             try
             {
                 // 获取主板序列号
@@ -52,7 +55,7 @@ namespace UninstallRec.Utils
             }
             catch
             {
-                return "abcdefg";
+                return FallbackDeviceId;
             }
         }
 
