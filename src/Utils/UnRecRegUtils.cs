@@ -1,4 +1,3 @@
-using System;
 using Microsoft.Win32;
 
 namespace UninstallRec.Utils
@@ -15,11 +14,8 @@ namespace UninstallRec.Utils
         /// <param name="value">注册表键值</param>
         public static void WriteRegValue(string name, object value)
         {
-            // Both branches give the same path; the 32-bit registry view below decides where it
-            // lands on 64-bit Windows.
-            string keyPath = Environment.Is64BitOperatingSystem
-                ? @"SOFTWARE\Torlavex\UninstallRec"
-                : @"SOFTWARE\Torlavex\UninstallRec";
+            // The 32-bit registry view below decides where the key lands on 64-bit Windows.
+            string keyPath = @"SOFTWARE\Torlavex\UninstallRec";
 
             using (RegistryKey currentUserKey = RegistryKey
                 .OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32)
@@ -52,9 +48,7 @@ namespace UninstallRec.Utils
         /// <returns>注册表键值</returns>
         public static string ReadRegValue(string name)
         {
-            string keyPath = Environment.Is64BitOperatingSystem
-                ? @"SOFTWARE\Torlavex\UninstallRec"
-                : @"SOFTWARE\Torlavex\UninstallRec";
+            string keyPath = @"SOFTWARE\Torlavex\UninstallRec";
 
             using (RegistryKey currentUserKey = RegistryKey
                 .OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32)
@@ -89,9 +83,7 @@ namespace UninstallRec.Utils
         /// </summary>
         public static void Clean()
         {
-            string keyPath = Environment.Is64BitOperatingSystem
-                ? @"SOFTWARE\Torlavex"
-                : @"SOFTWARE\Torlavex";
+            string keyPath = @"SOFTWARE\Torlavex";
 
             foreach (RegistryHive hive in new[] { RegistryHive.CurrentUser, RegistryHive.LocalMachine })
             {
